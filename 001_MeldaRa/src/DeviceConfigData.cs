@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.DirectX.DirectInput;
-using XInputEmulator;
 using System.Windows;
 
 namespace MeldaRa
@@ -61,8 +60,9 @@ namespace MeldaRa
             VibrationEnabled = false;
             SmartStickLeft = false;
             SmartStickRight = false;
-            // The default converter setting is four fields joined by underscores.
-            VibrationConverterData = "0" + "_" + "10000" + "_" + "10000" + "_" + "Cartesian";
+            // The default converter setting is gain, magnitude and effect flags joined by
+            // underscores, the shape the Vibration Converter dialog reads and writes.
+            VibrationConverterData = "10000" + "_" + "10000" + "_" + "Cartesian";
 
             GridItems = new List<GridItem>();
 

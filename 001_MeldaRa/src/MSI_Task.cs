@@ -104,7 +104,7 @@ namespace MeldaRa
                     }
                     else if (EmbJoystick.LedColorCycle)
                     {
-                        if (RGB_Manager.NextColor((byte)LightModes.RGB_Rainbow))
+                        if (RGB_Manager.NextColor((byte)RGB_Manager.EmbJoystickTypes.MSI))
                             ColorChanged?.Invoke(null, null);
                     }
 
@@ -112,7 +112,7 @@ namespace MeldaRa
                 }
 
                 // Reached only after cancellation; an exception inside the loop skips this step.
-                RGB_Manager.NextColor((byte)LightModes.RGB_Off);
+                RGB_Manager.NextColor((byte)RGB_Manager.EmbJoystickTypes.Disabled);
             }
             catch (Exception ex)
             {

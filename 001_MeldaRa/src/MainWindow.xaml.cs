@@ -84,7 +84,7 @@ namespace MeldaRa
         /// Zero until OnRenderingDone reads the main window handle.
         /// </summary>
         private IntPtr Handle = (IntPtr)0;
-        readonly Hardcodet.Wpf.TaskbarNotification.TaskbarIcon notifyIcon;
+        readonly H.NotifyIcon.TaskbarIcon notifyIcon;
         /// <summary>
         /// Empty means the default Config folder under local app data.
         /// </summary>
@@ -125,7 +125,8 @@ namespace MeldaRa
             mi.IsChecked = myRegistry.IsRegisteredInStartup();            
             ChangeV_From(!mi.IsChecked, "Autostart_menuItem");
 
-            notifyIcon = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)FindResource("NotifyIcon");
+            notifyIcon = (H.NotifyIcon.TaskbarIcon)FindResource("NotifyIcon");
+            notifyIcon.ForceCreate();
 
             backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
             backgroundWorker1.DoWork += BackgroundWorker1_DoWork;
@@ -503,6 +504,12 @@ namespace MeldaRa
                     Simulator.ReadMapping(joysticks);
                     Settings_timer_Tick(null, null);
                     Suspend(false);
+
+                    // Starts the worker if it is not already running.
+                    if (backgroundWorker1.IsBusy == false)
+                    {
+                        backgroundWorker1.RunWorkerAsync();
+                    }
                 }
             }
             else
@@ -3241,7 +3248,7 @@ namespace MeldaRa
             VibrationConverter vc = new VibrationConverter(jst_comboBox.SelectedItem.ToString());
             vc.Owner = this;
             // Converter string used when the device has none stored.
-            vc.Data = joysticks[jst_comboBox.SelectedIndex].MelrarenDeviceInfo.ConfigInfo.VibrationConverterData == null ? "0_10000_10000_Cartesian" : joysticks[jst_comboBox.SelectedIndex].MelrarenDeviceInfo.ConfigInfo.VibrationConverterData;
+            vc.Data = joysticks[jst_comboBox.SelectedIndex].MelrarenDeviceInfo.ConfigInfo.VibrationConverterData == null ? "10000_10000_Cartesian" : joysticks[jst_comboBox.SelectedIndex].MelrarenDeviceInfo.ConfigInfo.VibrationConverterData;
             this.Opacity = 0.4;
             vc.ShowDialog();
             if (joysticks != null)

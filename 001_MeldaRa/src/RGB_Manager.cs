@@ -5,6 +5,12 @@ namespace MeldaRa
     internal static class RGB_Manager
     {
         /// <summary>
+        /// The lighting tasks that can own the colour cycle. Disabled releases it; Logitech_Task
+        /// passes its id as the literal 1.
+        /// </summary>
+        public enum EmbJoystickTypes : byte { Disabled = 0, Logitech = 1, AURA, Creative, MSI }
+
+        /// <summary>
         /// Seven colours, indexed 0 to 6. ColorIndex wraps after 6.
         /// </summary>
         private static readonly byte[,] Palette = new byte[,]

@@ -159,16 +159,16 @@ namespace MeldaRa
         private void Left_X2_numericUpDown_FullyLoaded(object sender, EventArgs e)
         {
             left_X2_numericUpDown.CurrentValue = m_SensitivityStruct.left_X2;
-            // The second left-stick values are locked when the switch type is Hold or the switch
-            // targets the right stick.
-            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Hold || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Right)
+            // The second left-stick values are locked when no sensitivity switch is assigned or the
+            // switch targets the right stick.
+            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Right)
                 left_X2_numericUpDown.IsEnabled = false ;
         }
 
         private void Left_Y2_numericUpDown_FullyLoaded(object sender, EventArgs e)
         {
             left_Y2_numericUpDown.CurrentValue = m_SensitivityStruct.left_Y2;
-            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Hold || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Right)
+            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Right)
                 left_Y2_numericUpDown.IsEnabled = false;
         }
         #endregion
@@ -187,16 +187,16 @@ namespace MeldaRa
         private void Right_X2_numericUpDown_FullyLoaded(object sender, EventArgs e)
         {
             right_X2_numericUpDown.CurrentValue = m_SensitivityStruct.right_X2;
-            // This mirrors the left stick: the box is locked for Hold or when the switch targets
-            // the left stick.
-            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Hold || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Left)
+            // This mirrors the left stick: the box is locked when no switch is assigned or when the
+            // switch targets the left stick.
+            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Left)
                 right_X2_numericUpDown.IsEnabled = false;
        }
 
         private void Right_Y2_numericUpDown_FullyLoaded(object sender, EventArgs e)
         {
             right_Y2_numericUpDown.CurrentValue = m_SensitivityStruct.right_Y2;
-            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Hold || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Left)
+            if (m_SensitivityStruct.sensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Skip || m_SensitivityStruct.sensitivitySwitchStick == DeviceConfigData.SENS_SW_STICK.Left)
                 right_Y2_numericUpDown.IsEnabled = false;
         }
         #endregion

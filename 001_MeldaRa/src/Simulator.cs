@@ -243,7 +243,7 @@ namespace MeldaRa
             }
             else if (item.DestType == MappingItem.Types.XboxDpad)
             {
-                SetXboxDpadState(item.Target.ToString(), true, joystick.Index);
+                SetXboxDpadState(item.Target.ToString().Replace(" Inverted", ""), true, joystick.Index);
                 item.Pressed = true;
             }
             else if (item.DestType == MappingItem.Types.XboxStickBtn)
@@ -332,7 +332,7 @@ namespace MeldaRa
                 }
                 else if (item.DestType == MappingItem.Types.XboxDpad)
                 {
-                    SetXboxDpadState(item.Target.ToString(), false, joystick.Index);
+                    SetXboxDpadState(item.Target.ToString().Replace(" Inverted", ""), false, joystick.Index);
                     item.Pressed = false;
                 }
                 else if (item.DestType == MappingItem.Types.XboxStickBtn)
@@ -798,7 +798,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, false);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -828,7 +828,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, true);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -854,7 +854,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, false);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -884,7 +884,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, true);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -910,7 +910,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, false);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -940,7 +940,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, true);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -966,7 +966,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, false);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
@@ -996,7 +996,7 @@ namespace MeldaRa
                                             {
                                                 ProcessStickDeadzones(ref value, item, true);
                                             }
-                                            if (configInfo.SensitivitySwitchType == DeviceConfigData.SENS_SW_TYPE.Shift &&
+                                            if (configInfo.SensitivitySwitchType != DeviceConfigData.SENS_SW_TYPE.Skip &&
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
