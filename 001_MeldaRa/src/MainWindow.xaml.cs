@@ -2594,7 +2594,7 @@ namespace MeldaRa
                         }
                         else if (subItem.Name == "ResetOverlayPositions_menuItem")
                         {
-                            subItem.Header = Translations.GetTextById(446, "Reset Overlay Positions");
+                            subItem.Header = Translations.GetTextById(467, "Reset Overlay Positions");
                         }
                         else if (subItem.Name == "Community_menuItem")
                         {

@@ -65,8 +65,8 @@ namespace MeldaRa
             cancel_button.Content = Translations.GetTextById(433, "Cancel");
             apply_button.Content = Translations.GetTextById(461, "Apply");
 
-            sticks_checkBox.Content = Translations.GetTextById(462, "Sticks");
-            triggers_checkBox.Content = Translations.GetTextById(463, "Triggers");
+            sticks_checkBox.Content = Translations.GetTextById(468, "Sticks");
+            triggers_checkBox.Content = Translations.GetTextById(469, "Triggers");
             pedals_checkBox.Content = Translations.GetTextById(464, "Pedals");
         }
 

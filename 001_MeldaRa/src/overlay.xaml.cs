@@ -450,7 +450,7 @@ namespace MeldaRa
         private void textColor_button_Click(object sender, RoutedEventArgs e)
         {
             System.Drawing.Color color = System.Drawing.Color.FromArgb(255, TextColorRGB.R, TextColorRGB.G, TextColorRGB.B);
-            string str = Translations.GetTextById(463, "Select Text Color");
+            string str = Translations.GetTextById(470, "Select Text Color");
             byte[] asciiMessage = (new UnicodeEncoding()).GetBytes(str);
             // The colour travels to and from the native dialog as a Win32 COLORREF, so only RGB
             // survives. The title is passed as UTF-16 bytes from UnicodeEncoding.
