@@ -285,7 +285,6 @@ namespace Microsoft.DirectX.DirectInput
 
     public struct Condition
     {
-        public int Offset;
     }
 
     public class Effect

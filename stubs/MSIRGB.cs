@@ -30,8 +30,6 @@ namespace MSIRGB
         public static bool BoardPresent;
 
         public readonly Color[] Colours = new Color[9];
-        private readonly Color[] batch = new Color[9];
-        private bool inBatch;
 
         public Lighting(bool ignoreMbCheck)
         {
@@ -51,22 +49,14 @@ namespace MSIRGB
 
         public void SetBChannelInverted(bool inverted) { }
 
-        public void BatchBegin()
-        {
-            Array.Copy(Colours, batch, Colours.Length);
-            inBatch = true;
-        }
+        public void BatchBegin() { }
 
         public void SetColour(byte index, Color colour)
         {
-            (inBatch ? batch : Colours)[index] = colour;
+            Colours[index] = colour;
         }
 
-        public void BatchEnd()
-        {
-            Array.Copy(batch, Colours, Colours.Length);
-            inBatch = false;
-        }
+        public void BatchEnd() { }
 
         public void Dispose() { }
     }
