@@ -54,7 +54,6 @@ namespace MeldaRa
         private readonly IntPtr m_hwnd;
         private Device m_device = null;
         private DirectInputVibrator m_vibrator = null;
-        private int m_forceIndex = -1;
         private int m_numOfButtons = 0;
         private List<string> m_axesNames = new List<string>();
         private InputDeviceState m_state = null;
@@ -323,19 +322,15 @@ namespace MeldaRa
                 int magnitude = Convert.ToInt32(data[1]);
                 EffectFlags flags = EffectFlags.ObjectOffsets | (EffectFlags)Enum.Parse(typeof(EffectFlags), data[2], true);
 
-                if (m_forceIndex >= 0)
-                {
-                    m_vibrator.StopForce(m_forceIndex);
-                    m_vibrator.ClearForces();
-                    m_forceIndex = -1;
-                }
+                // Unloading the previous effect also stops it.
+                m_vibrator.ClearForces();
                 int strength = Math.Max(left, right);
                 if (strength > 0)
                 {
-                    m_forceIndex = m_vibrator.AddForce(EffectType.ConstantForce, magnitude * strength / 255, flags, INFINITE, gain);
-                    if (m_forceIndex >= 0)
+                    int index = m_vibrator.AddForce(EffectType.ConstantForce, magnitude * strength / 255, flags, INFINITE, gain);
+                    if (index >= 0)
                     {
-                        m_vibrator.SendForce(m_forceIndex);
+                        m_vibrator.SendForce(index);
                     }
                 }
             }
