@@ -67,6 +67,9 @@ namespace MeldaRa
         /// Slot of the applied config in MainWindow.deviceInfoList; -1 when none is applied.
         /// </summary>
         public int ConfigIndex = -1;
+        /// <summary>
+        /// The blank config InitJoystick gives the device, until a matching saved config replaces it.
+        /// </summary>
         public MelraRenDeviceInfo MelrarenDeviceInfo = null;
         public string DeviceName = "";
         /// <summary>
@@ -116,8 +119,8 @@ namespace MeldaRa
         }
 
         /// <summary>
-        /// Reads the capabilities, so buttons and axes are known before the first poll, and sets
-        /// up force feedback.
+        /// Reads the capabilities, so buttons and axes are known before the first poll, sets up
+        /// force feedback and gives the device a blank config.
         /// </summary>
         public void InitJoystick(int index)
         {
@@ -135,6 +138,7 @@ namespace MeldaRa
             m_state.inputDeviceStateInt.Pov = -1;
             m_vibrator = new DirectInputVibrator(m_device);
             isConnected = true;
+            MelrarenDeviceInfo = new MelraRenDeviceInfo(DeviceName, DeviceTypeName, "", index);
         }
 
         public void ReleaseJoystick()

@@ -34,8 +34,8 @@ namespace MeldaRa
         private static readonly ModifyRegistry myRegistry = new ModifyRegistry();
         System.Windows.Threading.DispatcherTimer ReconnectFromMenu_timer = null;
 
-        public RgbColor LedColorRegularRGB;
-        public RgbColor LedColorVibrationRGB;
+        public RgbColor LedColorRegularRGB = new RgbColor((byte)0, (byte)0, (byte)255);
+        public RgbColor LedColorVibrationRGB = new RgbColor((byte)255, (byte)0, (byte)0);
 
         bool IsCheckForUpdates = false;
         string fileName = "";
@@ -126,7 +126,7 @@ namespace MeldaRa
             ChangeV_From(!mi.IsChecked, "Autostart_menuItem");
 
             notifyIcon = (H.NotifyIcon.TaskbarIcon)FindResource("NotifyIcon");
-            notifyIcon.ForceCreate();
+            notifyIcon.ForceCreate(false);
 
             backgroundWorker1 = new System.ComponentModel.BackgroundWorker();
             backgroundWorker1.DoWork += BackgroundWorker1_DoWork;

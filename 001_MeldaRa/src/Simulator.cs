@@ -160,6 +160,7 @@ namespace MeldaRa
                                             gamepad.IndexOf("Stick ") != -1 ||
                                             gamepad.IndexOf("Bumper ") != -1 ||
                                             gamepad.IndexOf("Dpad ") != -1 ||
+                                            gamepad.IndexOf("StickBtn ") != -1 ||
                                             gamepad.IndexOf("Button ") != -1)
                                         {
                                             item.Source = axisProperty;
@@ -248,7 +249,7 @@ namespace MeldaRa
             }
             else if (item.DestType == MappingItem.Types.XboxStickBtn)
             {
-                SetXboxStickBtnState(item.Target.ToString(), true, joystick.Index);
+                SetXboxStickBtnState(item.Target.ToString().Replace(" Inverted", ""), true, joystick.Index);
                 item.Pressed = true;
             }
             else if (item.DestType == MappingItem.Types.XboxTrigger)
@@ -337,7 +338,7 @@ namespace MeldaRa
                 }
                 else if (item.DestType == MappingItem.Types.XboxStickBtn)
                 {
-                    SetXboxStickBtnState(item.Target.ToString(), false, joystick.Index);
+                    SetXboxStickBtnState(item.Target.ToString().Replace(" Inverted", ""), false, joystick.Index);
                     item.Pressed = false;
                 }
                 else if (item.DestType == MappingItem.Types.XboxTrigger)
@@ -723,7 +724,8 @@ namespace MeldaRa
                                         }
                                     }
                                     else if (item.DestType == MappingItem.Types.XboxButton ||
-                                        item.DestType == MappingItem.Types.XboxDpad) //для стрелок
+                                        item.DestType == MappingItem.Types.XboxDpad || //для стрелок
+                                        item.DestType == MappingItem.Types.XboxStickBtn)
                                     {
                                         int value = (int)((PropertyInfo)item.Source).GetValue(joysticks[i], null);
                                         if (item.Target.ToString().IndexOf(" Inverted") == -1)

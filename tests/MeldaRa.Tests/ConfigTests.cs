@@ -21,16 +21,6 @@ namespace MeldaRa.Tests
             File.Delete(path);
         }
 
-        private EmbJoystick[] ConnectWithBlankConfigs()
-        {
-            EmbJoystick[] joysticks = JoystickTests.Connect();
-            foreach (EmbJoystick joy in joysticks)
-            {
-                joy.MelrarenDeviceInfo = new MelraRenDeviceInfo(joy.DeviceName, joy.DeviceTypeName, "", joy.Index);
-            }
-            return joysticks;
-        }
-
         /// <summary>
         /// Writes the file as MainWindow.SaveAsXml does and returns its text as LoadXml reads it.
         /// </summary>
@@ -62,7 +52,7 @@ namespace MeldaRa.Tests
         [Fact]
         public void ASavedConfigReadsBackTheSame()
         {
-            EmbJoystick[] joysticks = ConnectWithBlankConfigs();
+            EmbJoystick[] joysticks = JoystickTests.Connect();
             DeviceConfigData first = joysticks[0].MelrarenDeviceInfo.ConfigInfo;
             first.Deadzones["X"] = new Deadzone(30000, 35000, 1000, 64000);
             first.Left_X2_Sensitivity = 50;
@@ -104,7 +94,7 @@ namespace MeldaRa.Tests
         [Fact]
         public void ASensitivityAbove255StopsTheLoad()
         {
-            string xml = Save(ConnectWithBlankConfigs());
+            string xml = Save(JoystickTests.Connect());
             xml = xml.Replace("<LeftStick_X1_Sensitivity>100<", "<LeftStick_X1_Sensitivity>256<");
             Assert.Throws<OverflowException>(() => Load(xml));
         }

@@ -59,6 +59,11 @@ namespace MeldaRa.Tests
             Assert.Equal(12, joy.GetNumOfButtons());
             Assert.Equal(12, joy.GetButtons().Length);
             Assert.True(joy.IsForceFeedback());
+
+            // Until a saved config of its type is applied, the controller has a blank one.
+            Assert.Equal("Pad One", joy.MelrarenDeviceInfo.GetName());
+            Assert.Equal(joy.DeviceTypeName, joy.MelrarenDeviceInfo.GetTypeName());
+            Assert.Empty(joy.MelrarenDeviceInfo.ConfigInfo.GridItems);
         }
 
         [Fact]
@@ -103,7 +108,6 @@ namespace MeldaRa.Tests
         public void GameRumblePlaysTheConverterEffect()
         {
             EmbJoystick joy = Connect()[0];
-            joy.MelrarenDeviceInfo = new MelraRenDeviceInfo(joy.DeviceName, joy.DeviceTypeName, "", joy.Index);
 
             // The default converter data, as the Vibration Converter dialog shows it.
             joy.VibrationFromGame(255, 0);
