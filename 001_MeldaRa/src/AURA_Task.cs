@@ -20,6 +20,10 @@ namespace MeldaRa
         static byte B;
         private static readonly object lockObj = new object();
         /// <summary>
+        /// Held while the worker applies a colour, so Destroy does not release the SDK under it.
+        /// </summary>
+        private static readonly object applyLockObj = new object();
+        /// <summary>
         /// Devices of this type get a sweep from the last light toward the first, instead of all
         /// lights at once.
         /// </summary>
@@ -42,11 +46,14 @@ namespace MeldaRa
                 {
                     bw.CancelAsync();
                 }
-                if (sdk2 != null)
+                lock (applyLockObj)
                 {
-                    sdk2.ReleaseControl(0);
-                    sdk2 = null;
-                    devices = null;
+                    if (sdk2 != null)
+                    {
+                        sdk2.ReleaseControl(0);
+                        sdk2 = null;
+                        devices = null;
+                    }
                 }
                 lock (lockObj)
                 {
@@ -105,7 +112,7 @@ namespace MeldaRa
                         // ApplyColor sets it again, ApplyColor then stops early, and the next poll
                         // starts over with the newest colour.
                         lock (lockObj) { IsUpdate = false; }
-                        ApplyColor();
+                        lock (applyLockObj) { ApplyColor(); }
                     }
                     else if (EmbJoystick.LedColorCycle)
                     {

@@ -17,6 +17,10 @@ namespace MeldaRa
         static byte G = 0;
         static byte B = 0;
         private static readonly object lockObj = new object();
+        /// <summary>
+        /// Held while the worker applies a colour, so Destroy does not release the SDK under it.
+        /// </summary>
+        private static readonly object applyLockObj = new object();
         private static bool LedInitialized = false;
         public static event EventHandler ColorChanged;
         [DllImport("CreativeRGB.dll")]
@@ -43,10 +47,13 @@ namespace MeldaRa
                     bw.CancelAsync();
                 }
                 // AuroraDestroy is called only after a successful AuroraCreate.
-                if (LedInitialized)
+                lock (applyLockObj)
                 {
-                    AuroraDestroy();
-                    LedInitialized = false;
+                    if (LedInitialized)
+                    {
+                        AuroraDestroy();
+                        LedInitialized = false;
+                    }
                 }
                 lock (lockObj)
                 {
@@ -82,7 +89,7 @@ namespace MeldaRa
                     if (IsUpdateCopy)
                     {
                         lock (lockObj) { IsUpdate = false; }
-                        ApplyColor();
+                        lock (applyLockObj) { ApplyColor(); }
                     }
                     else if (EmbJoystick.LedColorCycle)
                     {

@@ -102,7 +102,7 @@ namespace MeldaRa
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.Source.ToString() == "Button") { return; }
+            if (e.Source is System.Windows.Controls.Button) { return; }
 
             // DragMove throws unless the left button is down, so only left clicks start a drag.
             if (e.ChangedButton == MouseButton.Left)

@@ -182,7 +182,7 @@ namespace MeldaRa
 
         /// <summary>
         /// Requires m_attach_pos to be set, because unboxing a null throws. Each call adds a new
-        /// Line to the grid; MouseMove removes the previous one before calling.
+        /// Line to the grid; MouseMove and Attach remove the previous one before calling.
         /// </summary>
         public void CreateLine()
         {
@@ -292,6 +292,11 @@ namespace MeldaRa
 
         public void Attach(Point pt)
         {
+            if (m_attach_pos != null)
+            {
+                // Moving the attach point replaces the old line.
+                m_layout_grid.Children.Remove(m_attachLine);
+            }
             m_attach_pos = pt;
             CreateLine();
             m_isAttached = true;

@@ -34,10 +34,13 @@ namespace MeldaRa
                     bw.CancelAsync();
                 }
 
-                if (LedInitialized)
+                lock (applyLockObj)
                 {
-                    LedCSharp.LogitechGSDK.LogiLedShutdown();
-                    LedInitialized = false;
+                    if (LedInitialized)
+                    {
+                        LedCSharp.LogitechGSDK.LogiLedShutdown();
+                        LedInitialized = false;
+                    }
                 }
 
                 lock (lockObj)
@@ -60,6 +63,10 @@ namespace MeldaRa
         private static byte B = 0;
 
         private static readonly object lockObj = new object();
+        /// <summary>
+        /// Held while the worker applies a colour, so Destroy does not release the SDK under it.
+        /// </summary>
+        private static readonly object applyLockObj = new object();
         private static bool LedInitialized = false;
 
         private static void Bw_DoWork(object sender, DoWorkEventArgs e)
@@ -95,7 +102,10 @@ namespace MeldaRa
                         {
                             IsUpdate = false;
                         }
-                        ApplyColor();
+                        lock (applyLockObj)
+                        {
+                            ApplyColor();
+                        }
                     }
                     else
                     {
@@ -188,6 +198,7 @@ namespace MeldaRa
                     {
                         Utils.Append_line_to_error_log("Cannot set target for Logitech RGB");
                         LedCSharp.LogitechGSDK.LogiLedShutdown();
+                        LedInitialized = false;
                         return 2;
                     }
                 }

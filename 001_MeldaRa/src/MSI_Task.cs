@@ -19,6 +19,10 @@ namespace MeldaRa
         static private Lighting _lighting;
         static private bool IsUpdate = false;
         private static readonly object lockObj = new object();
+        /// <summary>
+        /// Held while the worker applies a colour, so Destroy does not release the SDK under it.
+        /// </summary>
+        private static readonly object applyLockObj = new object();
 
         static private byte R, G, B;
 
@@ -40,8 +44,14 @@ namespace MeldaRa
             {
                 if (bw != null)
                     bw.CancelAsync();
-                if (_lighting != null)
-                    _lighting.Dispose();
+                lock (applyLockObj)
+                {
+                    if (_lighting != null)
+                    {
+                        _lighting.Dispose();
+                        _lighting = null;
+                    }
+                }
                 lock (lockObj)
                 {
                     R = G = B = (Byte)0;
@@ -100,7 +110,10 @@ namespace MeldaRa
                         {
                             IsUpdate = false;
                         }
-                        ApplyColor();
+                        lock (applyLockObj)
+                        {
+                            ApplyColor();
+                        }
                     }
                     else if (EmbJoystick.LedColorCycle)
                     {

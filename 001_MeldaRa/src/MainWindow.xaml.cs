@@ -192,12 +192,12 @@ namespace MeldaRa
 
         /// <summary>
         /// Left button drags the borderless window; right button opens the tray menu. Clicks whose
-        /// source reports one of these strings are left to the control. DragMove needs the left
+        /// source is one of these controls are left to the control. DragMove needs the left
         /// button down, hence the check.
         /// </summary>
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.Source.ToString() == "MeldaRa.NumericUpDown" || e.Source.ToString() == "ComboBox" || e.Source.ToString() == "Button")
+            if (e.Source is NumericUpDown || e.Source is ComboBox || e.Source is Button)
             {
                 return;
             }
@@ -1391,6 +1391,11 @@ namespace MeldaRa
         /// </summary>
         private void StartReconnectFromMenuTimer()
         {
+            // A click within the second replaces the pending reconnect instead of adding one.
+            if (ReconnectFromMenu_timer != null)
+            {
+                ReconnectFromMenu_timer.Stop();
+            }
             ReconnectFromMenu_timer = new System.Windows.Threading.DispatcherTimer();
             ReconnectFromMenu_timer.Tick += new EventHandler(OnMenuItemClicked_timer_Tick);
             ReconnectFromMenu_timer.Interval = new TimeSpan(0, 0, 0, 1, 0);
@@ -2884,7 +2889,7 @@ namespace MeldaRa
                                        OverlayWrapper.ShowJoyInfo ||
                                        OverlayWrapper.ShowJoyHelp;
             overlay.ShowDialog();
-            notSaved = overlay.IsChanged;
+            notSaved |= overlay.IsChanged;
 
             string[] entry = overlay.Data.Split(new char[] { '_' });
             if (entry.Length != 0)
@@ -3570,6 +3575,8 @@ namespace MeldaRa
                             autoConnect_timer.Stop();
                         }
 
+                        // The worker stops calling SimInput before the devices and gamepads go.
+                        Suspend(true);
                         ReleaseDirectInputDevices();
                         Simulator.DestroyAllEmulatedDevices();
                         break;

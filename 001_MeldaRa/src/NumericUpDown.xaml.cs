@@ -135,10 +135,9 @@ namespace MeldaRa
                 int res;
                 if (!int.TryParse(NUDTextBox.Text, out res))
                     this.NUDTextBox.Text = curValue.ToString();
-
-                if (res > maxValue)
+                else if (res > maxValue)
                     this.NUDTextBox.Text = maxValue.ToString();
-                if (res < minValue)
+                else if (res < minValue)
                     this.NUDTextBox.Text = minValue.ToString();
             }
             else

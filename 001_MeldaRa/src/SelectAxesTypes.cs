@@ -32,7 +32,7 @@ namespace MeldaRa
         {
             // The window has no title bar, so a left press on its background drags it; presses
             // from these controls are left to them.
-            if (e.Source.ToString() == "MeldaRa.NumericUpDown" || e.Source.ToString() == "ComboBox" || e.Source.ToString() == "Button")
+            if (e.Source is NumericUpDown || e.Source is System.Windows.Controls.ComboBox || e.Source is System.Windows.Controls.Button)
             {
                 return;
             }

@@ -47,7 +47,7 @@ namespace MeldaRa
         {
             // The window has no title bar, so a left press on its background drags it; presses
             // from these controls are left to them.
-            if (e.Source.ToString() == "MeldaRa.NumericUpDown" || e.Source.ToString() == "ComboBox" || e.Source.ToString() == "Button")
+            if (e.Source is NumericUpDown || e.Source is ComboBox || e.Source is Button)
             {
                 return;
             }

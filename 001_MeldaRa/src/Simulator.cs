@@ -13,7 +13,7 @@ namespace MeldaRa
         private static readonly XInputEmulator_.XInputEmulator[] emul = new XInputEmulator_.XInputEmulator[MAX_NUM_OF_EMUL_DEVICES];
         private static readonly XInputEmulator_.XInput_Contorls_Status[] inputControls = new XInputEmulator_.XInput_Contorls_Status[MAX_NUM_OF_EMUL_DEVICES];
         
-        static bool isOverlayChanged = false;        
+        static readonly bool[] isOverlayChanged = new bool[MAX_NUM_OF_EMUL_DEVICES];
         
         static Byte numOfEmulatedDevices = 0;
         public static volatile bool LedAURA = false;
@@ -50,6 +50,11 @@ namespace MeldaRa
         {
             for (int i = numOfEmulatedDevices - 1; i >= 0; i--)
             {
+                // A pad already destroyed by index is no longer active and is skipped.
+                if (!emul[i].IsActive)
+                {
+                    continue;
+                }
                 emul[i].Unplug();
                 emul[i].Stop();
             }
@@ -59,7 +64,6 @@ namespace MeldaRa
         {
             emul[index].Unplug();
             emul[index].Stop();
-            numOfEmulatedDevices--;
         }
         public static void ReadMapping(EmbJoystick[] joysticks)
         {
@@ -1033,16 +1037,16 @@ namespace MeldaRa
                     }
                     if (pressedButtonsCount > 2)
                     {
-                        if (!isOverlayChanged)
+                        if (!isOverlayChanged[i])
                         {
-                            isOverlayChanged = true;
+                            isOverlayChanged[i] = true;
                             int ind = i;
                             Application.Current.Dispatcher.BeginInvoke(new Action(() => frm.ToggleOverlay(ind)));
                         }
                     }
-                    else
+                    else if (!prevDataEquals)
                     {
-                        isOverlayChanged = false;
+                        isOverlayChanged[i] = false;
                     }
                 }
 

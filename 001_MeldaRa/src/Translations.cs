@@ -49,7 +49,7 @@ namespace MeldaRa
 
                 foreach (FileInfo file in Files)
                 {
-                    if (file.Name != "translations.cs")
+                    if (!file.Name.Equals("translations.cs", StringComparison.OrdinalIgnoreCase))
                     {
                         GetUsedIdsFromFile(root_folder + "\\"+file.Name, ref ids_list);
                     }    

@@ -20,7 +20,9 @@ namespace MeldaRa
         {
             // From xml spec valid chars:
             // #x9 | #xA | #xD | [#x20-#xD7FF] | [#xE000-#xFFFD] | [#x10000-#x10FFFF]     
-            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\u10000-u10FFFF]";
+            // In UTF-16 the chars above #xFFFF are surrogate pairs: a pair is kept, a lone
+            // surrogate is removed.
+            string re = @"[^\x09\x0A\x0D\x20-\uD7FF\uE000-\uFFFD\uD800-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]";
             // Matches are removed rather than replaced, so the result can be shorter than the
             // input.
             return Regex.Replace(text, re, "");
@@ -183,6 +185,7 @@ namespace MeldaRa
                     // Volume 100 is the maximum. Rate -2 is slightly slower than the default of 0
                     // on the -10 to 10 scale.
                     SpeechSynthesizer synth = new SpeechSynthesizer() { Volume = 100, Rate = -2 };
+                    synth.SpeakCompleted += (sender, e) => synth.Dispose();
                     synth.SpeakAsync(pb);
                 }
             }
@@ -248,8 +251,8 @@ namespace MeldaRa
         //suported gpu manufacturer are NVIDIA and AMD
         public static string GetGPUManufacturer()
         {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DisplayConfiguration");
-            ManagementObjectCollection results = searcher.Get();
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DisplayConfiguration");
+            using ManagementObjectCollection results = searcher.Get();
 
             // The first Description that matches wins, and NVIDIA is tested before AMD. If nothing
             // matches, the result is an empty string.

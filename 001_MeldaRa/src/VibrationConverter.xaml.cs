@@ -38,12 +38,12 @@ namespace MeldaRa
             MouseButtonEventArgs mouseButtonEventArgs = e;
 
             // Clicks on the value controls and buttons must not start a window drag. The check
-            // uses the source's ToString text.
-            if( e.Source.ToString()== "MeldaRa.NumericUpDown")
+            // uses the source's type.
+            if( e.Source is NumericUpDown)
             {
                 return;
             }
-            if (e.Source.ToString() == "ComboBox" || e.Source.ToString() == "Button")
+            if (e.Source is System.Windows.Controls.ComboBox || e.Source is System.Windows.Controls.Button)
             {
                 return;
             }

@@ -135,8 +135,8 @@ namespace MeldaRa
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // this check prevents window drag while other controlls get clicked
-            if (e.Source.ToString() == "MeldaRa.NumericUpDown" ||
-                e.Source.ToString() == "ComboBox" || e.Source.ToString() == "Button") return;
+            if (e.Source is NumericUpDown ||
+                e.Source is ComboBox || e.Source is Button) return;
 
             // DragMove throws InvalidOperationException unless the left button is down, hence the
             // check.
@@ -496,9 +496,9 @@ namespace MeldaRa
             if (index > -1)
                 if (currentStep >= (int)XboxControls.Stick_Left_X)
                 {
-                    // On steps 19 to 24 the prefix comes from the Trigger As radio buttons. With
-                    // neither Axis nor Pedal checked, nothing is written.
-                    if (triggerAsAxis_radioButton.IsChecked == true)
+                    // Sticks (steps 19 to 22) always take an axis. On the trigger steps the
+                    // prefix comes from the Trigger As radio buttons.
+                    if (currentStep < (int)XboxControls.Trigger_Left || triggerAsAxis_radioButton.IsChecked == true)
                         input_textBox.Text = "Axis " + axesNames[index] + negPos;
                     else if (triggerAsPedal_radioButton.IsChecked == true)
                         input_textBox.Text = "Pedal " + axesNames[index] + negPos;
@@ -696,12 +696,14 @@ namespace MeldaRa
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Back.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Back");
                 next_button.Content = Translations.GetTextById(122, "Next");
+                SelectButtonType(index);
             }
             else if (index == 6)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Guide.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Guide");
                 next_button.Content = Translations.GetTextById(122, "Next");
+                SelectButtonType(index);
             }
             else if (index == 7)
             {
@@ -741,6 +743,7 @@ namespace MeldaRa
                 next_button.Content = Translations.GetTextById(122, "Next");
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_" + str + ".jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(136, "Press the POV switch of your gamepad\nthat corresponds Xbox D-pad direction.");
+                SelectButtonType(index);
             }
             else if (index == 19)
             {

@@ -331,6 +331,7 @@ namespace MeldaRa
 
             if (saveFileDialog.ShowDialog() == true)
             {
+                System.Windows.Media.Brush backupBackground = layout_grid.Background;
                 try
                 {
                     int img_height = (int)layout_grid.ActualHeight;
@@ -340,9 +341,8 @@ namespace MeldaRa
                     // grid's on-screen size. The cast drops any fraction.
                     RenderTargetBitmap renderBitmap = new RenderTargetBitmap(img_width, img_height, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
 
-                    System.Windows.Media.Brush backupBackground = layout_grid.Background;
                     // The export uses a white background and black text for the selected label.
-                    // Both are put back after saving.
+                    // Both are put back after saving, or after a failed save.
                     layout_grid.Background = System.Windows.Media.Brushes.White;
 
                     if (comment_comboBox.SelectedIndex >= 0 && helpItems[comment_comboBox.SelectedIndex] != null)
@@ -360,18 +360,20 @@ namespace MeldaRa
                     {
                         pngEncoder.Save(fileStream);
                     }
-
-                    layout_grid.Background = backupBackground;
-                    if (comment_comboBox.SelectedIndex >= 0 && helpItems[comment_comboBox.SelectedIndex] != null)
-                    {
-                        helpItems[comment_comboBox.SelectedIndex].SetTextColor(Colors.White);
-                    }
                 }
                 catch (Exception eww)
                 {
                     Utils.Error_log(eww);
                     CustomMsgBox cmb = new CustomMsgBox(this, eww.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Hand);
                     cmb.ShowDialog();
+                }
+                finally
+                {
+                    layout_grid.Background = backupBackground;
+                    if (comment_comboBox.SelectedIndex >= 0 && helpItems[comment_comboBox.SelectedIndex] != null)
+                    {
+                        helpItems[comment_comboBox.SelectedIndex].SetTextColor(Colors.White);
+                    }
                 }
 
             }
