@@ -32,7 +32,7 @@ using System.Windows;
              public string Read(string KeyName)
              {
                  // Opening the registry key  
-                 RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
+                 using RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
 
                  // If the RegistrySubKey doesn't exist -> (null)  
                  if (rk == null) return null;
@@ -60,7 +60,7 @@ using System.Windows;
                  try
                  {
                      // Setting  
-                     RegistryKey rk = BaseRegistryKey.CreateSubKey(SubKey);
+                     using RegistryKey rk = BaseRegistryKey.CreateSubKey(SubKey);
                      // I have to use CreateSubKey  
                      // (create or open it if already exits),  
                      // 'cause OpenSubKey open a subKey as read-only  
@@ -81,7 +81,7 @@ using System.Windows;
                  try
                  {
                      // Setting  
-                     RegistryKey rk = BaseRegistryKey.CreateSubKey(SubKey);
+                     using RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey, true);
                      // If the RegistrySubKey doesn't exist -> (true)  
                      if (rk == null)
                          return true;
@@ -110,7 +110,8 @@ using System.Windows;
                      // Setting  
                      RegistryKey rk = BaseRegistryKey;
                      // If the RegistryKey exists, I delete it  
-                     if (rk.OpenSubKey(SubKey) != null)
+                     using RegistryKey existing = rk.OpenSubKey(SubKey);
+                     if (existing != null)
                          rk.DeleteSubKeyTree(SubKey);
 
                      return true;
@@ -133,7 +134,7 @@ using System.Windows;
                  try
                  {
                      // Setting  
-                     RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
+                     using RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
                      // If the RegistryKey exists...  
                      if (rk != null)
                          return rk.SubKeyCount;
@@ -154,7 +155,7 @@ using System.Windows;
                  try
                  {
                      // Setting  
-                     RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
+                     using RegistryKey rk = BaseRegistryKey.OpenSubKey(SubKey);
                      // If the RegistryKey exists...  
                      if (rk != null)
                          return rk.ValueCount;
@@ -176,7 +177,7 @@ using System.Windows;
              /// </summary>
              public void RegisterInStartup(bool isChecked)
              {
-                 RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                 using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                  if (isChecked)
                  {
                      registryKey.SetValue("MelraRen XInput Emulator", Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\MelraRenStarter.exe");
@@ -192,7 +193,8 @@ using System.Windows;
              /// </summary>
              public bool IsRegisteredInStartup()
              {
-                 if (Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true).GetValue("MelraRen XInput Emulator") != null)
+                 using RegistryKey registryKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run");
+                 if (registryKey.GetValue("MelraRen XInput Emulator") != null)
                      return true;
                  return false;
              }
