@@ -111,11 +111,10 @@ namespace MeldaRa
                         if (axis.Length == 2)
                         {
                             directionArray[1] = 0;
-                            // Axes are given by the fixed offsets 0, 4 and 8, equal to DIJOFS_X,
-                            // DIJOFS_Y and DIJOFS_Z, not by the offsets collected in the
-                            // constructor.
-                            axesArray[0] = 0;
-                            axesArray[1] = 4;
+                            // Axes are given by the fixed offsets DIJOFS_X, DIJOFS_Y and
+                            // DIJOFS_Z, not by the offsets collected in the constructor.
+                            axesArray[0] = DIJOFS_X;
+                            axesArray[1] = DIJOFS_Y;
                             effect.SetDirection(directionArray);
                             effect.SetAxes(axesArray);
 
@@ -124,9 +123,9 @@ namespace MeldaRa
                         {
                             directionArray[1] = 0;
                             directionArray[2] = 0;
-                            axesArray[0] = 0;
-                            axesArray[1] = 4;
-                            axesArray[2] = 8;
+                            axesArray[0] = DIJOFS_X;
+                            axesArray[1] = DIJOFS_Y;
+                            axesArray[2] = DIJOFS_Z;
                             effect.SetDirection(directionArray);
                             effect.SetAxes(axesArray);
                         }

@@ -114,7 +114,7 @@ namespace MeldaRa
                         // dispatcher.
                         if(EmbJoystick.LedColorCycle)
                         {
-                            if(RGB_Manager.NextColor(1))
+                            if(RGB_Manager.NextColor((byte)RGB_Manager.EmbJoystickTypes.Logitech))
                             {
                                 ColorChanged?.Invoke(null, null);
                             }
@@ -125,7 +125,7 @@ namespace MeldaRa
                     // steps.
                     Thread.Sleep(50);
                 }
-                RGB_Manager.NextColor(0);
+                RGB_Manager.NextColor((byte)RGB_Manager.EmbJoystickTypes.Disabled);
             }
             catch (Exception ex)
             {

@@ -5,8 +5,7 @@ namespace MeldaRa
     internal static class RGB_Manager
     {
         /// <summary>
-        /// The lighting tasks that can own the colour cycle. Disabled releases it; Logitech_Task
-        /// passes its id as the literal 1.
+        /// The lighting tasks that can own the colour cycle. Disabled releases it.
         /// </summary>
         public enum EmbJoystickTypes : byte { Disabled = 0, Logitech = 1, AURA, Creative, MSI }
 

@@ -100,35 +100,35 @@ namespace MeldaRa
                                     item.SrcType = MappingItem.Types.JoystickBtn;
                                     if (joystickData == "Up")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 0);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.Up);
                                     }
                                     else if (joystickData == "Down")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 4);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.Down);
                                     }
                                     else if (joystickData == "Left")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 6);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.Left);
                                     }
                                     else if (joystickData == "Right")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 2);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.Right);
                                     }
                                     else if (joystickData == "UpLeft")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 7);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.UpLeft);
                                     }
                                     else if (joystickData == "UpRight")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 1);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.UpRight);
                                     }
                                     else if (joystickData == "DownLeft")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 5);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.DownLeft);
                                     }
                                     else if (joystickData == "DownRight")
                                     {
-                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + 3);
+                                        item.Source = (EmbJoystick.POV)(joysticks[j].GetNumOfButtons() - 8 + (int)EmbJoystick.POV.DownRight);
                                     }
                                 }
                                 else if (gridItem.Joystick.IndexOf("Axis ") != -1)
@@ -1362,7 +1362,7 @@ namespace MeldaRa
                 if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value > 0)
                 {
                     long val3 = (long)value * (long)(MAX_TRIGGER_VALUE - item.AntiDeadzoneTo);
-                    value = item.AntiDeadzoneTo + (int)(val3 / 65535);
+                    value = item.AntiDeadzoneTo + (int)(val3 / MAX_TRIGGER_VALUE);
                 }
             }
             else
@@ -1374,7 +1374,7 @@ namespace MeldaRa
                 if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value < MAX_TRIGGER_VALUE)
                 {
                     long val3 = (long)value * (long)item.AntiDeadzoneFrom;
-                    value = (int)(val3 / 65535);
+                    value = (int)(val3 / MAX_TRIGGER_VALUE);
                 }
             }
         }

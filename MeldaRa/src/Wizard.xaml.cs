@@ -15,8 +15,7 @@ namespace MeldaRa
         /// <summary>
         /// Member order is the step order: each member's ordinal is its index in Steps, Comments
         /// and the overlay arrays, and its position in step_comboBox. Inserting or reordering
-        /// members shifts every step and the hard-coded indices 7, 8, 11-18 and 23-25. numOfSteps
-        /// must equal the member count.
+        /// members shifts every step. numOfSteps must equal the member count.
         /// </summary>
         private enum XboxControls
         {
@@ -228,7 +227,7 @@ namespace MeldaRa
             {
                 SensitivitySwitchType = DeviceConfigData.SENS_SW_TYPE.Skip;
                 // Skip discards the captured button, so SaveStep writes no item for step 25.
-                Steps[25] = null;
+                Steps[(int)XboxControls.Sensitivity_Mode] = null;
             }
             else if (extraBtn_radioButton.IsChecked == true)
                 SensitivitySwitchType = DeviceConfigData.SENS_SW_TYPE.ExtraBtn;
@@ -381,7 +380,7 @@ namespace MeldaRa
         public void SetJstCtrlText(string str)
         {
             // if on any step below 11 except the bumpers (steps 7 and 8)
-            if (currentStep < 11 && currentStep != 7 && currentStep != 8)
+            if (currentStep < (int)XboxControls.Dpad_Up && currentStep != (int)XboxControls.Bumper_Left && currentStep != (int)XboxControls.Bumper_Right)
             {
                 // if the text have no Pov!!! && the text have no Button
                 if (!(str.IndexOf("Pov ") == 0 || str.IndexOf("Button ") == 0)) 
@@ -397,20 +396,20 @@ namespace MeldaRa
             }
 
             // if on any step 23 and 24(triggers) and Trigger-as-button selected
-            if (currentStep == 23 || currentStep == 24)
+            if (currentStep == (int)XboxControls.Trigger_Left || currentStep == (int)XboxControls.Trigger_Right)
                 if (triggerAsButton_radioButton.IsChecked == true)
                     input_textBox.Text = str;
 
             // if on step 7 or 8 (bumpers)
-            if ((currentStep == 7 || currentStep == 8) && buttonAsPedal_checkBox.IsChecked == false)
+            if ((currentStep == (int)XboxControls.Bumper_Left || currentStep == (int)XboxControls.Bumper_Right) && buttonAsPedal_checkBox.IsChecked == false)
                 input_textBox.Text = str;
 
             // if on step 25 (sniper-button)
-            if (currentStep == 25)
+            if (currentStep == (int)XboxControls.Sensitivity_Mode)
                 input_textBox.Text = str;
 
             // if on any step from 11 to 18 (Dpad buttons)
-            if (currentStep >= 11 && currentStep <= 18)
+            if (currentStep >= (int)XboxControls.Dpad_Up && currentStep <= (int)XboxControls.Dpad_DownRight)
                 if (buttonAsPedal_checkBox.IsChecked == false)
                     input_textBox.Text = str;	// text should be placed immediately	
         }
@@ -490,7 +489,7 @@ namespace MeldaRa
                     if (triggerAsButton_radioButton.IsChecked == true)
                         return; // this axis direction can not take effect to trigger-button assignment
             // if on step 25 (sniper-button)
-            if (currentStep == 25)
+            if (currentStep == (int)XboxControls.Sensitivity_Mode)
                 return;
             // if on any step 19 and up
             if (index > -1)
@@ -647,8 +646,8 @@ namespace MeldaRa
             if (index >= 1) back_button.IsEnabled = true;
 
             // As Pedal is offered on button and D-pad steps 0-18 only.
-            if (index < 19) buttonAsPedal_checkBox.Visibility = Visibility.Visible;
-            if (index == 0)
+            if (index < (int)XboxControls.Stick_Left_X) buttonAsPedal_checkBox.Visibility = Visibility.Visible;
+            if (index == (int)XboxControls.Button_A)
             {
                 // The baseline that UpdateAxes compares against is captured only when step 0 is
                 // entered, including when returning to it.
@@ -663,70 +662,70 @@ namespace MeldaRa
                 comment_textBox.Text = Comments[currentStep];
                 SelectButtonType(index);
             }
-            else if (index == 1)
+            else if (index == (int)XboxControls.Button_B)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_B.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button B");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 2)
+            else if (index == (int)XboxControls.Button_X)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_X.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button X");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 3)
+            else if (index == (int)XboxControls.Button_Y)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Y.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Y");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 4)
+            else if (index == (int)XboxControls.Button_Start)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Start.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Start");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 5)
+            else if (index == (int)XboxControls.Button_Back)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Back.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Back");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 6)
+            else if (index == (int)XboxControls.Button_Guide)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_Guide.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Button Guide");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 7)
+            else if (index == (int)XboxControls.Bumper_Left)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_front_BumperLeft.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Bumper Left");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 8)
+            else if (index == (int)XboxControls.Bumper_Right)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_front_BumperRight.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Bumper Right");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 9)
+            else if (index == (int)XboxControls.StickBtn_Left)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickBtnLeft.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(135, "Press the button of your gamepad\nthat corresponds Xbox %").Replace("%", "Stick Button Left");
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index == 10)
+            else if (index == (int)XboxControls.StickBtn_Right)
             {
                 buttonAsPedal_checkBox.Visibility = Visibility.Visible;
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickBtnRight.jpg", UriKind.Relative));
@@ -734,7 +733,7 @@ namespace MeldaRa
                 next_button.Content = Translations.GetTextById(122, "Next");
                 SelectButtonType(index);
             }
-            else if (index >= 11 && index <= 18)
+            else if (index >= (int)XboxControls.Dpad_Up && index <= (int)XboxControls.Dpad_DownRight)
             {
                 // The index is an XboxControls value, so the image name comes from the member
                 // name. Example: 13 gives "images/xbox_top_Dpad_Left.jpg".
@@ -745,31 +744,31 @@ namespace MeldaRa
                 text_label.Content = Translations.GetTextById(136, "Press the POV switch of your gamepad\nthat corresponds Xbox D-pad direction.");
                 SelectButtonType(index);
             }
-            else if (index == 19)
+            else if (index == (int)XboxControls.Stick_Left_X)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickLeftX.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(143, "Push Right the Left Stick of your gamepad \nthat corresponds Xbox Stick Left X [+]");
                 next_button.Content = Translations.GetTextById(122, "Next");
             }
-            else if (index == 20)
+            else if (index == (int)XboxControls.Stick_Left_Y)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickLeftY.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(141, "Push Down the Left Stick of your gamepad \nthat corresponds Xbox Stick Left Y [+]");
                 next_button.Content = Translations.GetTextById(122, "Next");
             }
-            else if (index == 21)
+            else if (index == (int)XboxControls.Stick_Right_X)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickRightX.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(144, "Push Right the Right Stick of your gamepad \nthat corresponds Xbox Stick Right X [+]");
                 next_button.Content = Translations.GetTextById(122, "Next");
             }
-            else if (index == 22)
+            else if (index == (int)XboxControls.Stick_Right_Y)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_top_StickRightY.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(142, "Push Down the Right Stick of your gamepad \nthat corresponds Xbox Stick Right Y [+]");
                 next_button.Content = Translations.GetTextById(122, "Next");
             }
-            else if (index == 23)
+            else if (index == (int)XboxControls.Trigger_Left)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_front_TriggerLeft.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(145, "Push the Left Trigger/Button of your gamepad \nthat corresponds Xbox Trigger Left");
@@ -777,7 +776,7 @@ namespace MeldaRa
                 SelectTriggerType(index);
                 triggerAs_groupBox.Visibility = Visibility.Visible;
             }
-            else if (index == 24)
+            else if (index == (int)XboxControls.Trigger_Right)
             {
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_front_TriggerRight.jpg", UriKind.Relative));
                 text_label.Content = Translations.GetTextById(146, "Push the Right Trigger/Button of your gamepad \nthat corresponds Xbox Trigger Right");
@@ -785,7 +784,7 @@ namespace MeldaRa
                 SelectTriggerType(index);
                 triggerAs_groupBox.Visibility = Visibility.Visible;
             }
-            else if (index == 25)
+            else if (index == (int)XboxControls.Sensitivity_Mode)
             {
                 // The margin shift below is undone by HideAll on the next step.
                 img_panel.Source = new BitmapImage(new Uri("images/xbox_sniper.png", UriKind.Relative));
