@@ -54,7 +54,7 @@ namespace MeldaRa
                 }
                 lock (lockObj)
                 {
-                    R = G = B = (Byte)0;
+                    R = G = B = 0;
                     IsUpdate = false;
                 }
             }
@@ -221,7 +221,6 @@ namespace MeldaRa
                     return 2;
                 else
                 {
-                    MSIRGB.Lighting.ErrorCode code = e.GetErrorCode();
                     return 2;
                 }
             }

@@ -34,8 +34,8 @@ namespace MeldaRa
         private static readonly ModifyRegistry myRegistry = new ModifyRegistry();
         System.Windows.Threading.DispatcherTimer ReconnectFromMenu_timer = null;
 
-        public RgbColor LedColorRegularRGB = new RgbColor((byte)0, (byte)0, (byte)255);
-        public RgbColor LedColorVibrationRGB = new RgbColor((byte)255, (byte)0, (byte)0);
+        public RgbColor LedColorRegularRGB = new RgbColor(0, 0, 255);
+        public RgbColor LedColorVibrationRGB = new RgbColor(255, 0, 0);
 
         bool IsCheckForUpdates = false;
         string fileName = "";
@@ -1611,8 +1611,7 @@ namespace MeldaRa
             byte[] bTitle = enc.GetBytes(title);
             // FromWin32 always returns alpha 255, so the chosen color is opaque.
             System.Drawing.Color newColor = System.Drawing.ColorTranslator.FromWin32(GetColor(Handle, System.Drawing.ColorTranslator.ToWin32(currentColor), bTitle));
-            System.Windows.Media.Color temp = System.Windows.Media.Color.FromArgb(newColor.A, newColor.R, newColor.G, newColor.B);
-            LedColorRegularRGB = new RgbColor(temp.R, temp.G, temp.B);
+            LedColorRegularRGB = new RgbColor(newColor.R, newColor.G, newColor.B);
             EmbJoystick.LedColorRegularRGB = LedColorRegularRGB;
             RefreshLights();
         }
@@ -1628,8 +1627,7 @@ namespace MeldaRa
             Encoding enc = new UnicodeEncoding();
             byte[] bTitle = enc.GetBytes(title);
             System.Drawing.Color newColor = System.Drawing.ColorTranslator.FromWin32(GetColor(Handle, System.Drawing.ColorTranslator.ToWin32(currentColor), bTitle));
-            System.Windows.Media.Color temp = System.Windows.Media.Color.FromArgb(newColor.A, newColor.R, newColor.G, newColor.B);
-            LedColorVibrationRGB = new RgbColor(temp.R, temp.G, temp.B);
+            LedColorVibrationRGB = new RgbColor(newColor.R, newColor.G, newColor.B);
             EmbJoystick.LedColorVibrationRGB = LedColorVibrationRGB;
         }
 
@@ -1995,8 +1993,7 @@ namespace MeldaRa
                 }
 
                 XMLmanager xmlOut = new XMLmanager();
-                string strFilePath = path;
-                xmlOut.StartFileDoc(strFilePath, "Joystick settings and mapping", "Configuration");
+                xmlOut.StartFileDoc(path, "Joystick settings and mapping", "Configuration");
                 xmlOut.WriteStartElement("", "Settings", "");
                 xmlOut.WriteElement("NumOfDevices", joysticks.Length.ToString());
                 xmlOut.WriteElement("RefreshRate", pollingRate_numericUpDown.CurrentValue.ToString());
@@ -2217,11 +2214,11 @@ namespace MeldaRa
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "ColorRegularLED");
                     // Defaults when missing: blue for the regular color, red for vibration.
-                    LedColorRegularRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor((byte)0, (byte)0, (byte)255);
+                    LedColorRegularRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor(0, 0, 255);
                     EmbJoystick.LedColorRegularRGB = LedColorRegularRGB;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "ColorVibrationLED");
-                    LedColorVibrationRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor((byte)255, (byte)0, (byte)0);
+                    LedColorVibrationRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor(255, 0, 0);
                     EmbJoystick.LedColorVibrationRGB = LedColorVibrationRGB;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "VibrationGainLED");
@@ -2231,23 +2228,18 @@ namespace MeldaRa
                     EmbJoystick.LedColorCycle = str.Length > 0 ? Convert.ToBoolean(str) : false;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "AURA_LED");
-                    bool bAURA = str.Length > 0 ? Convert.ToBoolean(str) : false;
-                    Simulator.LedAURA = bAURA;
+                    Simulator.LedAURA = str.Length > 0 ? Convert.ToBoolean(str) : false;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "MSI_LED");
-                    bool bMSI = str.Length > 0 ? Convert.ToBoolean(str) : false;
-                    Simulator.LedMSI = bMSI;
+                    Simulator.LedMSI = str.Length > 0 ? Convert.ToBoolean(str) : false;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "Logitech_LED");
-                    bool bLogitech = str.Length > 0 ? Convert.ToBoolean(str) : false;
-                    Simulator.LedLogitech = bLogitech;
+                    Simulator.LedLogitech = str.Length > 0 ? Convert.ToBoolean(str) : false;
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "Creative_LED");
-                    bool bCreative = str.Length > 0 ? Convert.ToBoolean(str) : false;
-                    Simulator.LedCreative = bCreative;
+                    Simulator.LedCreative = str.Length > 0 ? Convert.ToBoolean(str) : false;
                     str = XMLmanager.GetElementByName(strXmlDoc, "Creative_IsLedOrderingReversed");
-                    bool bIsReversed = str.Length > 0 ? Convert.ToBoolean(str) : false;
-                    Simulator.CreativeIsLedOrderingReversed = bIsReversed;
+                    Simulator.CreativeIsLedOrderingReversed = str.Length > 0 ? Convert.ToBoolean(str) : false;
                     str = XMLmanager.GetElementByName(strXmlDoc, "Creative_AE5_External_LED_Lamps");
                     if (str.Length > 0)
                     {
@@ -2257,7 +2249,7 @@ namespace MeldaRa
 
                     str = XMLmanager.GetElementByName(strXmlDoc, "OverlayTextColor");
                     // Overlay text defaults to white.
-                    Overlay.TextColorRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor((byte)255, (byte)255, (byte)255);
+                    Overlay.TextColorRGB = str.Length > 0 ? new RgbColor(str) : new RgbColor(255, 255, 255);
                 }
                 else
                 {
@@ -3008,8 +3000,8 @@ namespace MeldaRa
                 }
                 // A negative saved position centers the 500x500 window. On a 1920-wide display,
                 // left = (1920 - 500) / 2 = 710.
-                int left = OverlayWrapper.OverlayHelpLeftPos >= 0 ? OverlayWrapper.OverlayHelpLeftPos : (int)(((double)OverlayWrapper.DisplaySize.Width - 500) / 2.0);
-                int top = OverlayWrapper.OverlayHelpTopPos >= 0 ? OverlayWrapper.OverlayHelpTopPos : (int)(((double)OverlayWrapper.DisplaySize.Height - 500) / 2.0);
+                int left = OverlayWrapper.OverlayHelpLeftPos >= 0 ? OverlayWrapper.OverlayHelpLeftPos : (int)((OverlayWrapper.DisplaySize.Width - 500) / 2.0);
+                int top = OverlayWrapper.OverlayHelpTopPos >= 0 ? OverlayWrapper.OverlayHelpTopPos : (int)((OverlayWrapper.DisplaySize.Height - 500) / 2.0);
 
                 // The image path is tried as stored, then relative to the loaded config file's
                 // folder. If neither exists, no mapping overlay is shown.

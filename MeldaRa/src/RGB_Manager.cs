@@ -37,14 +37,14 @@ namespace MeldaRa
                     // and other callers get false until it is released.
                     if (user == 0)
                     {
-                        UsedBy = (byte)user;
+                        UsedBy = user;
                         return false;
                     }
                     if (UsedBy == 0)
                     {
-                        UsedBy = (byte)user;
+                        UsedBy = user;
                     }
-                    else if (UsedBy != (byte)user)
+                    else if (UsedBy != user)
                     {
                         return false;
                     }

@@ -1108,8 +1108,7 @@ namespace MeldaRa
             float valToDZ = (((inputControl.LS_X_DZ_To - 32767) * 100) / (32767f));
             float valYFromDZ = ((32767 - inputControl.LS_Y_DZ_From) * 100) / (32767f);
             float valYToDZ = (((inputControl.LS_Y_DZ_To - 32767) * 100) / (32767f));
-            int result = (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
-            return result;
+            return (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
         }
         static int MakeSmart_LS_AntiDZ(XInputEmulator_.XInput_Contorls_Status inputControl)
         {
@@ -1117,8 +1116,7 @@ namespace MeldaRa
             float valToDZ = (((inputControl.LS_X_AntiDZ_To - 32767) * 100) / (32767f));
             float valYFromDZ = ((32767 - inputControl.LS_Y_AntiDZ_From) * 100) / (32767f);
             float valYToDZ = (((inputControl.LS_Y_AntiDZ_To - 32767) * 100) / (32767f));
-            int result = (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
-            return result;
+            return (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
         }
         static void ProcessSmartLS(ref XInputEmulator_.XInput_Contorls_Status inputControl)
         {
@@ -1137,8 +1135,7 @@ namespace MeldaRa
             float valToDZ = (((inputControl.RS_X_DZ_To - 32767) * 100) / (32767f));
             float valYFromDZ = ((32767 - inputControl.RS_Y_DZ_From) * 100) / (32767f);
             float valYToDZ = (((inputControl.RS_Y_DZ_To - 32767) * 100) / (32767f));
-            int result = (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
-            return result;
+            return (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
         }
         static int MakeSmart_RS_AntiDZ(XInputEmulator_.XInput_Contorls_Status inputControl)
         {
@@ -1146,8 +1143,7 @@ namespace MeldaRa
             float valToDZ = (((inputControl.RS_X_AntiDZ_To - 32767) * 100) / (32767f));
             float valYFromDZ = ((32767 - inputControl.RS_Y_AntiDZ_From) * 100) / (32767f);
             float valYToDZ = (((inputControl.RS_Y_AntiDZ_To - 32767) * 100) / (32767f));
-            int result = (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
-            return result;
+            return (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
         }
 
         static void ProcessStick(int lsDeadzone, int lsAntiDead, ref int outX, ref int outY)
@@ -1230,8 +1226,8 @@ namespace MeldaRa
                 }
             }
 
-            outX = (int)(outX * 257) - 32768;
-            outY = (int)(outY * 257) - 32768;
+            outX = outX * 257 - 32768;
+            outY = outY * 257 - 32768;
 
             if (outX == 128)
                 outX = 0;
@@ -1361,7 +1357,7 @@ namespace MeldaRa
                 }
                 if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value > 0)
                 {
-                    long val3 = (long)value * (long)(MAX_TRIGGER_VALUE - item.AntiDeadzoneTo);
+                    long val3 = (long)value * (MAX_TRIGGER_VALUE - item.AntiDeadzoneTo);
                     value = item.AntiDeadzoneTo + (int)(val3 / MAX_TRIGGER_VALUE);
                 }
             }
@@ -1373,7 +1369,7 @@ namespace MeldaRa
                 }
                 if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value < MAX_TRIGGER_VALUE)
                 {
-                    long val3 = (long)value * (long)item.AntiDeadzoneFrom;
+                    long val3 = (long)value * item.AntiDeadzoneFrom;
                     value = (int)(val3 / MAX_TRIGGER_VALUE);
                 }
             }

@@ -35,8 +35,6 @@ namespace MeldaRa
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            MouseButtonEventArgs mouseButtonEventArgs = e;
-
             // Clicks on the value controls and buttons must not start a window drag. The check
             // uses the source's type.
             if( e.Source is NumericUpDown)
@@ -48,7 +46,7 @@ namespace MeldaRa
                 return;
             }
             // DragMove throws unless the left button is down, so other buttons are ignored.
-            if (mouseButtonEventArgs.ChangedButton == MouseButton.Left)
+            if (e.ChangedButton == MouseButton.Left)
             {
                 DragMove();
             }

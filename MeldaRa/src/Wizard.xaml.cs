@@ -452,16 +452,14 @@ namespace MeldaRa
                         if (axesValues[i].Length > 0)
                         {
                             // convert
-                            if (int.TryParse(deltaAxes[i], out int newAxisValue))
+                            if (int.TryParse(deltaAxes[i], out int newAxis))
                             {
-                                int newAxis = Convert.ToInt32(deltaAxes[i]);
                                 // 32768 is where POV is located
                                 if (newAxis < 25000 || newAxis > 40000)
                                 {
                                     // convert
-                                    if (int.TryParse(axesValues[i], out int oldAxisValue))
+                                    if (int.TryParse(axesValues[i], out int oldAxis))
                                     {
-                                        int oldAxis = Convert.ToInt32(axesValues[i]);
                                         int diff = newAxis - oldAxis;
                                         int diffAbs = Math.Abs(diff);
                                         // if difference is the biggest

@@ -457,10 +457,9 @@ namespace MeldaRa
             // The colour travels to and from the native dialog as a Win32 COLORREF, so only RGB
             // survives. The title is passed as UTF-16 bytes from UnicodeEncoding.
             System.Drawing.Color resultColor = ColorTranslator.FromWin32(GetColor(Handle, ColorTranslator.ToWin32(color), asciiMessage));
-            System.Windows.Media.Color c = System.Windows.Media.Color.FromArgb(resultColor.A, resultColor.R, resultColor.G, resultColor.B);
-            TextColorRGB = new RgbColor(c.R, c.G, c.B);
+            TextColorRGB = new RgbColor(resultColor.R, resultColor.G, resultColor.B);
 
-            System.Windows.Media.Color mc = System.Windows.Media.Color.FromRgb(c.R, c.G, c.B);
+            System.Windows.Media.Color mc = System.Windows.Media.Color.FromRgb(resultColor.R, resultColor.G, resultColor.B);
             textColor_border.Background = new SolidColorBrush(mc);
         }
 
