@@ -19,7 +19,7 @@ namespace MeldaRa
             {
                 this.Owner = owner;
             }
-            converter_groupBox_text.Text = title;
+            msgBox_groupBox_text.Text = title;
             msgBox_Text.Text = text;
             // Every value other than OK, including OKCancel and YesNoCancel, shows the Yes and No
             // buttons.

@@ -83,7 +83,7 @@ namespace MeldaRa
                 {
                     return -1;
                 }
-                EffectObject obj2 = null;
+                EffectObject effectObject = null;
                 foreach (EffectInformation information in device.GetEffects(EffectType.All))
                 {
                     if (DInputHelper.GetTypeCode(information.EffectType) == (int)type)
@@ -152,15 +152,15 @@ namespace MeldaRa
                         effect.TriggerRepeatInterval = -1;
                         effect.Flags = flags;
                         effect.UsesEnvelope = false;
-                        obj2 = new EffectObject(information.EffectGuid, effect, device);
+                        effectObject = new EffectObject(information.EffectGuid, effect, device);
                         // The last created effect stays reachable through the public effect and
                         // effectObj fields.
                         this.effect = effect;
-                        this.effectObj = obj2;
+                        this.effectObj = effectObject;
                         break;
                     }
                 }
-                pForces.Add(obj2);
+                pForces.Add(effectObject);
                 return (pForces.Count - 1);
             }
             catch (Exception exception)

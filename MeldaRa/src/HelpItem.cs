@@ -115,17 +115,17 @@ namespace MeldaRa
                     // first.
                     m_layout_grid.Children.Remove(m_attachLine);
                 }
-                TextBlock tl1 = sender as TextBlock;
+                TextBlock label = sender as TextBlock;
                 // Positions are window-relative. Example: with Margin.Left 40 and the mouse moving
                 // from X 100 to 115, newX is 55.
-                double newX = tl1.Margin.Left + e.GetPosition(null).X - m_oldPoint.X;
-                double newY = tl1.Margin.Top + e.GetPosition(null).Y - m_oldPoint.Y;
+                double newX = label.Margin.Left + e.GetPosition(null).X - m_oldPoint.X;
+                double newY = label.Margin.Top + e.GetPosition(null).Y - m_oldPoint.Y;
                 // The label must stay fully inside 0..500 on both axes. A step that would leave
                 // that box ends the drag until the next button press. m_oldPoint advances only on
                 // accepted steps.
-                if (newX >= 0 && newY >= 0 && newX + tl1.ActualWidth < 500 && newY + tl1.ActualHeight < 500)
+                if (newX >= 0 && newY >= 0 && newX + label.ActualWidth < 500 && newY + label.ActualHeight < 500)
                 {
-                    tl1.Margin = new Thickness(newX, newY, 0, 0);
+                    label.Margin = new Thickness(newX, newY, 0, 0);
                     m_oldPoint = e.GetPosition(null);
                 }
                 else
@@ -207,11 +207,11 @@ namespace MeldaRa
                     Convert.ToInt32(dynamicLabel.Margin.Left + dynamicLabel.ActualWidth).ToString() + "_" + Convert.ToInt32(dynamicLabel.Margin.Top + dynamicLabel.ActualHeight).ToString();
             }
 
-            SolidColorBrush black = new SolidColorBrush();
-            black.Color = System.Windows.Media.Colors.Orange;
+            SolidColorBrush lineBrush = new SolidColorBrush();
+            lineBrush.Color = System.Windows.Media.Colors.Orange;
 
             m_attachLine.StrokeThickness = 2;
-            m_attachLine.Stroke = black;
+            m_attachLine.Stroke = lineBrush;
             m_layout_grid.Children.Add(m_attachLine);
         }
 

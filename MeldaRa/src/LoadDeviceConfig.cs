@@ -156,32 +156,32 @@ namespace MeldaRa
 
                 // Mapping rows are appended in document order. Dest and Src are required; Comment,
                 // OverlayLine and OverlayRect default to an empty string.
-                deadzones = XMLmanager.GetElementsByXPath(xmlString, "Configuration/Settings/Devices/Device_" + numDev.ToString() + "/Mapping");
-                if ((deadzones != null) && (deadzones.Count > 0))
+                XmlNodeList mapping = XMLmanager.GetElementsByXPath(xmlString, "Configuration/Settings/Devices/Device_" + numDev.ToString() + "/Mapping");
+                if ((mapping != null) && (mapping.Count > 0))
                 {
-                    for (int i = 0; i < deadzones[0].ChildNodes.Count; i++)
+                    for (int i = 0; i < mapping[0].ChildNodes.Count; i++)
                     {
                         string commentData = "";
-                        if (deadzones[0].ChildNodes.Item(i)["Comment"] != null)
+                        if (mapping[0].ChildNodes.Item(i)["Comment"] != null)
                         {
-                            commentData = deadzones[0].ChildNodes.Item(i)["Comment"].InnerText;
+                            commentData = mapping[0].ChildNodes.Item(i)["Comment"].InnerText;
                         }
 
                         string overlayLineData = "";
-                        if (deadzones[0].ChildNodes.Item(i)["OverlayLine"] != null)
+                        if (mapping[0].ChildNodes.Item(i)["OverlayLine"] != null)
                         {
-                            overlayLineData = deadzones[0].ChildNodes.Item(i)["OverlayLine"].InnerText;
+                            overlayLineData = mapping[0].ChildNodes.Item(i)["OverlayLine"].InnerText;
                         }
 
                         string overlayRectData = "";
-                        if (deadzones[0].ChildNodes.Item(i)["OverlayRect"] != null)
+                        if (mapping[0].ChildNodes.Item(i)["OverlayRect"] != null)
                         {
-                            overlayRectData = deadzones[0].ChildNodes.Item(i)["OverlayRect"].InnerText;
+                            overlayRectData = mapping[0].ChildNodes.Item(i)["OverlayRect"].InnerText;
                         }
 
 
-                        configInfo.ConfigInfo.GridItems.Add(new GridItem(deadzones[0].ChildNodes.Item(i)["Dest"].InnerText,
-                                                   deadzones[0].ChildNodes.Item(i)["Src"].InnerText,
+                        configInfo.ConfigInfo.GridItems.Add(new GridItem(mapping[0].ChildNodes.Item(i)["Dest"].InnerText,
+                                                   mapping[0].ChildNodes.Item(i)["Src"].InnerText,
                                                    commentData,
                                                    overlayLineData,
                                                    overlayRectData));

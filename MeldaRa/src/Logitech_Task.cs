@@ -72,7 +72,7 @@ namespace MeldaRa
         private static void Bw_DoWork(object sender, DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            bool udt = false;
+            bool IsUpdateCopy = false;
 
             try
             {
@@ -90,10 +90,10 @@ namespace MeldaRa
 
                     lock (lockObj)
                     {
-                        udt = IsUpdate;
+                        IsUpdateCopy = IsUpdate;
                     }
 
-                    if (udt)
+                    if (IsUpdateCopy)
                     {
                         // If SetColor runs between the two locks, its flag is cleared here.
                         // ApplyColor reads R, G and B afterwards, so the newest color is still

@@ -72,7 +72,7 @@ namespace MeldaRa
         {
             BackgroundWorker worker = sender as BackgroundWorker;
 
-            bool valupdate = false;
+            bool IsUpdateCopy = false;
 
             try
             {
@@ -99,10 +99,10 @@ namespace MeldaRa
 
                     lock (lockObj)
                     {
-                        valupdate = IsUpdate;
+                        IsUpdateCopy = IsUpdate;
                     }
 
-                    if (valupdate)
+                    if (IsUpdateCopy)
                     {
                         // The flag is cleared before applying, so a SetColor that arrives during
                         // ApplyColor sets it again and is applied on the next pass.

@@ -514,7 +514,7 @@ namespace MeldaRa
             }
             else
             {
-                DialabeAllControls();
+                DisableAllControls();
             }
         }
 
@@ -594,7 +594,7 @@ namespace MeldaRa
             }
             else
             {
-                DialabeAllControls();
+                DisableAllControls();
                 return false;
             }
         }        
@@ -631,7 +631,7 @@ namespace MeldaRa
             jst_comboBox.Items.Clear();
             settings_timer.Stop();
             Suspend(true);
-            DialabeAllControls();
+            DisableAllControls();
             Simulator.DestroyAllEmulatedDevices();
 		    ReleaseDirectInputDevices();
             ReconnectAll(true);
@@ -2976,27 +2976,27 @@ namespace MeldaRa
                 List<OverlayDataItem> list = new List<OverlayDataItem>();
                 foreach (GridItem item in joysticks[overlayJoyIndex].MelrarenDeviceInfo.ConfigInfo.GridItems)
                 {
-                    int[] params0 = new int[8];
+                    int[] coordinates = new int[8];
                     // OverlayLine and OverlayRect are four integers joined by "_". Seven
                     // characters is the shortest such string ("0_0_0_0"); shorter or missing
                     // strings leave zeros.
                     if (item.OverlayLine != null && item.OverlayLine.Length >= 7)
                     {
                         string[] entry = item.OverlayLine.Split(new char[] { '_' });
-                        params0[0] = Convert.ToInt32(entry[0]);
-                        params0[1] = Convert.ToInt32(entry[1]);
-                        params0[2] = Convert.ToInt32(entry[2]);
-                        params0[3] = Convert.ToInt32(entry[3]);
+                        coordinates[0] = Convert.ToInt32(entry[0]);
+                        coordinates[1] = Convert.ToInt32(entry[1]);
+                        coordinates[2] = Convert.ToInt32(entry[2]);
+                        coordinates[3] = Convert.ToInt32(entry[3]);
                     }
                     if (item.OverlayRect != null && item.OverlayRect.Length >= 7)
                     {
                         string[] entry = item.OverlayRect.Split(new char[] { '_' });
-                        params0[4] = Convert.ToInt32(entry[0]);
-                        params0[5] = Convert.ToInt32(entry[1]);
-                        params0[6] = Convert.ToInt32(entry[2]);
-                        params0[7] = Convert.ToInt32(entry[3]);
+                        coordinates[4] = Convert.ToInt32(entry[0]);
+                        coordinates[5] = Convert.ToInt32(entry[1]);
+                        coordinates[6] = Convert.ToInt32(entry[2]);
+                        coordinates[7] = Convert.ToInt32(entry[3]);
                     }
-                    list.Add(new OverlayDataItem(params0[0], params0[1], params0[2], params0[3], params0[4], params0[5], params0[6], params0[7], item.Comment));
+                    list.Add(new OverlayDataItem(coordinates[0], coordinates[1], coordinates[2], coordinates[3], coordinates[4], coordinates[5], coordinates[6], coordinates[7], item.Comment));
                 }
                 // A negative saved position centers the 500x500 window. On a 1920-wide display,
                 // left = (1920 - 500) / 2 = 710.
@@ -3718,7 +3718,7 @@ namespace MeldaRa
         /// Clears the axis list and locks every device-dependent control and menu. Joystick
         /// overlays are switched off too.
         /// </summary>
-        private void DialabeAllControls()
+        private void DisableAllControls()
         {           
             deadzone_comboBox.Items.Clear();
             axesDeadzone_groupBox.IsEnabled = false;

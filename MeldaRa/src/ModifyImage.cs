@@ -14,14 +14,14 @@ namespace MeldaRa
         /// </summary>
         public static WriteableBitmap ModifyImageMethod(string imageFileName, SolidColorBrush bgColor)
         {
-            var fd = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/Images/" + imageFileName)));
+            var bitmap = new WriteableBitmap(new BitmapImage(new Uri("pack://application:,,,/Images/" + imageFileName)));
 
-            fd.Lock();
+            bitmap.Lock();
 
-            IntPtr p = fd.BackBuffer;
-            int stride = fd.BackBufferStride;
-            int w = fd.PixelWidth;
-            int h = fd.PixelHeight;
+            IntPtr p = bitmap.BackBuffer;
+            int stride = bitmap.BackBufferStride;
+            int w = bitmap.PixelWidth;
+            int h = bitmap.PixelHeight;
 
             for (int y = 0; y < h; y++)
             {
@@ -44,11 +44,11 @@ namespace MeldaRa
                 }
             }
             // Marks the whole bitmap as changed so WPF redraws it once Unlock is called.
-            fd.AddDirtyRect(new Int32Rect(0, 0, fd.PixelWidth, fd.PixelHeight));
+            bitmap.AddDirtyRect(new Int32Rect(0, 0, bitmap.PixelWidth, bitmap.PixelHeight));
 
-            fd.Unlock();
+            bitmap.Unlock();
 
-            return fd;
+            return bitmap;
         }
     }
 }

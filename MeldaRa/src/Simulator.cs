@@ -425,10 +425,10 @@ namespace MeldaRa
             {
                 if (item.Action.Length > 0)
                 {
-                    string[] rez = item.Action.Split(',');
-                    if (rez.Length == 2)
+                    string[] modeNames = item.Action.Split(',');
+                    if (modeNames.Length == 2)
                     {
-                        Utils.SpeakText(rez[(int)joystick.MelrarenDeviceInfo.ConfigInfo.SelectedSensitivity]);
+                        Utils.SpeakText(modeNames[(int)joystick.MelrarenDeviceInfo.ConfigInfo.SelectedSensitivity]);
                     }
                 }
             }
@@ -646,32 +646,32 @@ namespace MeldaRa
                                 {
                                     if (item.DestType == MappingItem.Types.XboxTrigger)
                                     {
-                                        double multiplayer = 1;
+                                        double multiplier = 1;
                                         int value = (int)((PropertyInfo)item.Source).GetValue(joysticks[i], null);
                                         string tg = item.Target.ToString();
                                         if (tg == "Left")
                                         {
                                             ProcessPedalDeadzones(ref value, item, false);
-                                            multiplayer = configInfo.Left_Trigger_Sensitivity / 100.0;
-                                            inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue((int)(((32767 - value) * multiplayer) / 128.4));
+                                            multiplier = configInfo.Left_Trigger_Sensitivity / 100.0;
+                                            inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue((int)(((32767 - value) * multiplier) / 128.4));
                                         }
                                         else if (tg == "Left Inverted")
                                         {
                                             ProcessPedalDeadzones(ref value, item, true);
-                                            multiplayer = configInfo.Left_Trigger_Sensitivity / 100.0;
-                                            inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue((int)(((value - 32768) * multiplayer) / 128.4));
+                                            multiplier = configInfo.Left_Trigger_Sensitivity / 100.0;
+                                            inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue((int)(((value - 32768) * multiplier) / 128.4));
                                         }
                                         else if (tg == "Right")
                                         {
                                             ProcessPedalDeadzones(ref value, item, false);
-                                            multiplayer = configInfo.Right_Trigger_Sensitivity / 100.0;
-                                            inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue((int)(((32767 - value) * multiplayer) / 128.4));
+                                            multiplier = configInfo.Right_Trigger_Sensitivity / 100.0;
+                                            inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue((int)(((32767 - value) * multiplier) / 128.4));
                                         }
                                         else if (tg == "Right Inverted")
                                         {
                                             ProcessPedalDeadzones(ref value, item, true);
-                                            multiplayer = configInfo.Right_Trigger_Sensitivity / 100.0;
-                                            inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue((int)(((value - 32768) * multiplayer) / 128.4));
+                                            multiplier = configInfo.Right_Trigger_Sensitivity / 100.0;
+                                            inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue((int)(((value - 32768) * multiplier) / 128.4));
                                         }
                                     }
                                     else if (item.DestType == MappingItem.Types.XboxBumper)
@@ -761,34 +761,34 @@ namespace MeldaRa
                                     if (item.DestType == MappingItem.Types.XboxTrigger)
                                     {
                                         int value = (int)((PropertyInfo)item.Source).GetValue(joysticks[i], null);
-                                        double multiplayer = 1;
+                                        double multiplier = 1;
                                         string tg = item.Target.ToString();
                                         if (tg == "Left")
                                         {
                                             ProcessTriggerDeadzones(ref value, item, false);
-                                            multiplayer = configInfo.Left_Trigger_Sensitivity / 100.0;
-                                            int left_trigger = (int)Math.Round((255 - value / 257) * multiplayer);
+                                            multiplier = configInfo.Left_Trigger_Sensitivity / 100.0;
+                                            int left_trigger = (int)Math.Round((255 - value / 257) * multiplier);
                                             inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue(left_trigger);
                                         }
                                         else if (tg == "Right")
                                         {
                                             ProcessTriggerDeadzones(ref value, item, false);
-                                            multiplayer = configInfo.Right_Trigger_Sensitivity / 100.0;
-                                            int right_trigger = (int)Math.Round((255 - value / 257) * multiplayer);
+                                            multiplier = configInfo.Right_Trigger_Sensitivity / 100.0;
+                                            int right_trigger = (int)Math.Round((255 - value / 257) * multiplier);
                                             inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue(right_trigger);
                                         }
                                         else if (tg == "Left Inverted")
                                         {
                                             ProcessTriggerDeadzones(ref value, item, true);
-                                            multiplayer = configInfo.Left_Trigger_Sensitivity / 100.0;
-                                            var left_trigger = (int)Math.Round((value / 257 * 1.0) * multiplayer);
+                                            multiplier = configInfo.Left_Trigger_Sensitivity / 100.0;
+                                            var left_trigger = (int)Math.Round((value / 257 * 1.0) * multiplier);
                                             inputControls[destIndex].left_trigger = (byte)LimitTriggerSetValue(left_trigger);
                                         }
                                         else if (tg == "Right Inverted")
                                         {
                                             ProcessTriggerDeadzones(ref value, item, true);
-                                            multiplayer = configInfo.Right_Trigger_Sensitivity / 100.0;
-                                            var right_trigger = (int)Math.Round((value / 257 * 1.0) * multiplayer);
+                                            multiplier = configInfo.Right_Trigger_Sensitivity / 100.0;
+                                            var right_trigger = (int)Math.Round((value / 257 * 1.0) * multiplier);
                                             inputControls[destIndex].right_trigger = (byte)LimitTriggerSetValue(right_trigger);
                                         }                            
                                     }
@@ -796,7 +796,7 @@ namespace MeldaRa
                                     {
                                         int value = (int)((PropertyInfo)item.Source).GetValue(joysticks[i], null);
                                         string stk = item.Target.ToString();
-                                        double multiplayer = 1;
+                                        double multiplier = 1;
                                         int stickvalue = 0;
                                         if (stk == "Left X")
                                         {
@@ -808,17 +808,17 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Left_X2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_X2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Left_X1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_X1_Sensitivity / 100.0;
                                             }
                                             if (value == 32767)
                                             {
                                                 value = 32768;  //to make value symmetric
                                             }
-                                            stickvalue = (int)Math.Round((value - 32768) * multiplayer);
+                                            stickvalue = (int)Math.Round((value - 32768) * multiplier);
                                             inputControls[destIndex].ThumbLX = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickLeft)
                                             {
@@ -838,13 +838,13 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Left_X2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_X2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Left_X1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_X1_Sensitivity / 100.0;
                                             }
-                                            stickvalue = (int)Math.Round((32767 - value) * multiplayer);
+                                            stickvalue = (int)Math.Round((32767 - value) * multiplier);
                                             inputControls[destIndex].ThumbLX = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickLeft)
                                             {
@@ -864,17 +864,17 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Left_Y2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_Y2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Left_Y1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_Y1_Sensitivity / 100.0;
                                             }
                                             if (value == 32767)
                                             {
                                                 value = 32768;  //to make value symmetric
                                             }
-                                            stickvalue = (int)Math.Round((value - 32768) * multiplayer);
+                                            stickvalue = (int)Math.Round((value - 32768) * multiplier);
                                             inputControls[destIndex].ThumbLY = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickLeft)
                                             {
@@ -894,13 +894,13 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Right &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Left_Y2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_Y2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Left_Y1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Left_Y1_Sensitivity / 100.0;
                                             }
-                                            stickvalue = (int)Math.Round((32767 - value) * multiplayer);
+                                            stickvalue = (int)Math.Round((32767 - value) * multiplier);
                                             inputControls[destIndex].ThumbLY = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickLeft)
                                             {
@@ -920,17 +920,17 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Right_X2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_X2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Right_X1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_X1_Sensitivity / 100.0;
                                             }
                                             if (value == 32767)
                                             {
                                                 value = 32768;  //to make value symmetric
                                             }
-                                            stickvalue = (int)Math.Round((value - 32768) * multiplayer);
+                                            stickvalue = (int)Math.Round((value - 32768) * multiplier);
                                             inputControls[destIndex].ThumbRX = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickRight)
                                             {
@@ -950,13 +950,13 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Right_X2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_X2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Right_X1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_X1_Sensitivity / 100.0;
                                             }
-                                            stickvalue = (int)Math.Round((32767 - value) * multiplayer);
+                                            stickvalue = (int)Math.Round((32767 - value) * multiplier);
                                             inputControls[destIndex].ThumbRX = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickRight)
                                             {
@@ -976,17 +976,17 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Right_Y2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_Y2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Right_Y1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_Y1_Sensitivity / 100.0;
                                             }
                                             if (value == 32767)
                                             {
                                                 value = 32768;  //to make value symmetric
                                             }
-                                            stickvalue = (int)Math.Round((value - 32768) * multiplayer);
+                                            stickvalue = (int)Math.Round((value - 32768) * multiplier);
                                             inputControls[destIndex].ThumbRY = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickRight)
                                             {
@@ -1006,13 +1006,13 @@ namespace MeldaRa
                                                 configInfo.SensitivitySwitchStick != DeviceConfigData.SENS_SW_STICK.Left &&
                                                 configInfo.SelectedSensitivity == DeviceConfigData.SEL_SENS.Two)
                                             {
-                                                multiplayer = configInfo.Right_Y2_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_Y2_Sensitivity / 100.0;
                                             }
                                             else
                                             {
-                                                multiplayer = configInfo.Right_Y1_Sensitivity / 100.0;
+                                                multiplier = configInfo.Right_Y1_Sensitivity / 100.0;
                                             }
-                                            stickvalue = (int)Math.Round((32767 - value) * multiplayer);
+                                            stickvalue = (int)Math.Round((32767 - value) * multiplier);
                                             inputControls[destIndex].ThumbRY = LimitSetValue(stickvalue);
                                             if (configInfo.SmartStickRight)
                                             {
@@ -1146,19 +1146,19 @@ namespace MeldaRa
             return (int)Math.Round(((valFromDZ + valToDZ + valYFromDZ + valYToDZ) / 4));
         }
 
-        static void ProcessStick(int lsDeadzone, int lsAntiDead, ref int outX, ref int outY)
+        static void ProcessStick(int deadzone, int antiDeadzone, ref int outX, ref int outY)
         {
-            if (lsDeadzone > 0 || lsAntiDead > 0)
+            if (deadzone > 0 || antiDeadzone > 0)
             {
                 double dist = Math.Pow(outX - 128f, 2.0) + Math.Pow(outY - 128f, 2.0);
-                double deadSquared = Math.Pow(lsDeadzone, 2.0);
+                double deadSquared = Math.Pow(deadzone, 2.0);
 
-                if (lsDeadzone > 0 && dist <= deadSquared)
+                if (deadzone > 0 && dist <= deadSquared)
                 {
                     outX = 128;
                     outY = 128;
                 }
-                else if ((lsDeadzone > 0 && dist > deadSquared) || lsAntiDead > 0)
+                else if ((deadzone > 0 && dist > deadSquared) || antiDeadzone > 0)
                 {
                     double r = Math.Atan2(-(outY - 128.0), outX - 128.0);
 
@@ -1177,10 +1177,10 @@ namespace MeldaRa
                     double deadY = 0.0;
                     double tanStartX = 0.0;
                     double tanStartY = 0.0;
-                    if (lsDeadzone > 0)
+                    if (deadzone > 0)
                     {
-                        deadX = Math.Abs(Math.Cos(r)) * (lsDeadzone / 127.0) * xFactor;
-                        deadY = Math.Abs(Math.Sin(r)) * (lsDeadzone / 127.0) * yFactor;
+                        deadX = Math.Abs(Math.Cos(r)) * (deadzone / 127.0) * xFactor;
+                        deadY = Math.Abs(Math.Sin(r)) * (deadzone / 127.0) * yFactor;
 
                         if (dist > deadSquared)
                         {
@@ -1200,10 +1200,10 @@ namespace MeldaRa
 
                     double antiDeadX = 0.0;
                     double antiDeadY = 0.0;
-                    if (lsAntiDead > 0)
+                    if (antiDeadzone > 0)
                     {
-                        antiDeadX = lsAntiDead * 0.01 * Math.Abs(Math.Cos(r));
-                        antiDeadY = lsAntiDead * 0.01 * Math.Abs(Math.Sin(r));
+                        antiDeadX = antiDeadzone * 0.01 * Math.Abs(Math.Cos(r));
+                        antiDeadY = antiDeadzone * 0.01 * Math.Abs(Math.Sin(r));
                     }
 
                     if (tanStartX > 0.0)
@@ -1288,25 +1288,25 @@ namespace MeldaRa
         }
         static void ProcessStickDeadzones(ref int value, MappingItem item, bool isInverted)
         {
-            int pWrong;
+            int center;
             if (isInverted)
             {
-                pWrong = 32767;
+                center = 32767;
             }
             else
             {
-                pWrong = 32768;
+                center = 32768;
             }
             if (value > item.DeadzoneFrom && value < item.DeadzoneTo)
             {
-                value = pWrong; //zero position
+                value = center; //zero position
             }
             if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo)
             {
                 if (value < item.DeadzoneFrom)
                 {
-                    long val2 = (pWrong - value) * item.AntiDeadzoneFrom;
-                    value = item.AntiDeadzoneFrom - (int)(val2 / pWrong);
+                    long val2 = (center - value) * item.AntiDeadzoneFrom;
+                    value = item.AntiDeadzoneFrom - (int)(val2 / center);
                 }
                 else if (value > item.DeadzoneTo)
                 {
@@ -1318,28 +1318,28 @@ namespace MeldaRa
 
         static void ProcessPedalDeadzones(ref int value, MappingItem item, bool isInverted)
         {
-            int pWrong;
+            int center;
             if (!isInverted)
             {
-                pWrong = 32767;
+                center = 32767;
                 if (value > item.DeadzoneFrom)
                 {
-                    value = pWrong;
+                    value = center;
                 }
-                if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value < pWrong)
+                if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value < center)
                 {
-                    long val2 = (pWrong - value) * item.AntiDeadzoneFrom;
-                    value = item.AntiDeadzoneFrom - (int)(val2 / pWrong);
+                    long val2 = (center - value) * item.AntiDeadzoneFrom;
+                    value = item.AntiDeadzoneFrom - (int)(val2 / center);
                 }
             }
             else
             {
-                pWrong = 32768;
+                center = 32768;
                 if (value < item.DeadzoneTo)
                 {
-                    value = pWrong;
+                    value = center;
                 }
-                if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value > pWrong)
+                if (item.AntiDeadzoneFrom != item.AntiDeadzoneTo && value > center)
                 {
                     long val2 = (value - 32768) * (MAX_TRIGGER_VALUE - item.AntiDeadzoneTo);
                     value = item.AntiDeadzoneTo + (int)(val2 / 32767);

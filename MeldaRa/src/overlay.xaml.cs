@@ -361,10 +361,10 @@ namespace MeldaRa
                         pngEncoder.Save(fileStream);
                     }
                 }
-                catch (Exception eww)
+                catch (Exception ex)
                 {
-                    Utils.Error_log(eww);
-                    CustomMsgBox cmb = new CustomMsgBox(this, eww.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    Utils.Error_log(ex);
+                    CustomMsgBox cmb = new CustomMsgBox(this, ex.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Hand);
                     cmb.ShowDialog();
                 }
                 finally
@@ -426,10 +426,10 @@ namespace MeldaRa
                     m_selDeviceInfo.SetImage(Path.GetFileName(dlg.FileName));
                     m_isChanged = true;
                 }
-                catch (Exception eww)
+                catch (Exception ex)
                 {
-                    Utils.Error_log(eww);
-                    CustomMsgBox cmb = new CustomMsgBox(this, eww.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    Utils.Error_log(ex);
+                    CustomMsgBox cmb = new CustomMsgBox(this, ex.Message, "GarvaZa", MessageBoxButton.OK, MessageBoxImage.Hand);
                     cmb.ShowDialog();
                 }
             }
@@ -453,10 +453,10 @@ namespace MeldaRa
         {
             System.Drawing.Color color = System.Drawing.Color.FromArgb(255, TextColorRGB.R, TextColorRGB.G, TextColorRGB.B);
             string str = Translations.GetTextById(470, "Select Text Color");
-            byte[] asciiMessage = (new UnicodeEncoding()).GetBytes(str);
+            byte[] titleBytes = (new UnicodeEncoding()).GetBytes(str);
             // The colour travels to and from the native dialog as a Win32 COLORREF, so only RGB
             // survives. The title is passed as UTF-16 bytes from UnicodeEncoding.
-            System.Drawing.Color resultColor = ColorTranslator.FromWin32(GetColor(Handle, ColorTranslator.ToWin32(color), asciiMessage));
+            System.Drawing.Color resultColor = ColorTranslator.FromWin32(GetColor(Handle, ColorTranslator.ToWin32(color), titleBytes));
             TextColorRGB = new RgbColor(resultColor.R, resultColor.G, resultColor.B);
 
             System.Windows.Media.Color mc = System.Windows.Media.Color.FromRgb(resultColor.R, resultColor.G, resultColor.B);
